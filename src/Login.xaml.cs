@@ -1,0 +1,257 @@
+using System;
+using System.Windows;
+using System.Windows.Controls;
+using System.IO;
+using System.IO.IsolatedStorage;
+using System.Windows.Threading;
+
+namespace GifWebcamEffect
+{
+    public partial class Login : ChildWindow
+    {
+        IsolatedStorageSettings appSettings = IsolatedStorageSettings.ApplicationSettings;
+        DispatcherTimer timer = new DispatcherTimer();
+        private EventArgs e2 = new EventArgs();
+
+        public Login()
+        {
+            InitializeComponent();
+            timer.Interval = new TimeSpan(0,0,0,5);
+            timer.Tick += new EventHandler(timer_Tick); 
+
+            ChangedTitle();
+        }
+
+        public void ChangedTitle()
+        {
+            if((Application.Current as App).App_LoginState)
+                Title = (Application.Current as App)._ResourcesStrins.strLoginTitle;
+            else
+                Title = (Application.Current as App)._ResourcesStrins.strSignupTitle;
+        }
+
+        public event EventHandler<EventArgs> MessageBoxChange;
+        private bool _needResetLogin = false;
+        public string strValue = "";
+        private bool _bIsConnectHttp = false;
+        private bool _bIsLoginSuccess = false;
+        public bool _bIsNeedResetLogin
+        {
+            get { return _needResetLogin; }
+            set { _needResetLogin = value; }
+        }
+
+
+        public void Connect(string strUserName,string strUserPassword) 
+        {
+            string name = strUserName;
+            string password = strUserPassword;
+
+            String p1 = "?username=" + Uri.EscapeDataString(name) + "&password=" + Uri.EscapeDataString(password);
+            string url = "http://www.socialgalleries.example/social-galleries/index.php/login2/"+p1;
+            System.Net.WebClient webClient = new System.Net.WebClient();
+            webClient.OpenReadCompleted += new System.Net.OpenReadCompletedEventHandler(webClient_OpenReadCompleted);
+            webClient.OpenReadAsync(new Uri(url, UriKind.Absolute));
+        }
+        private void webClient_OpenReadCompleted(object sender, System.Net.OpenReadCompletedEventArgs e)
+        {
+            if (e.Error == null)
+            {
+                StreamReader sr = new StreamReader(e.Result);
+                String strResult = sr.ReadToEnd();
+                if (strResult == "success")
+                {
+                    WriterUserInfo();
+                    DialogResult = true;
+                }
+                else
+                {
+                    StackMessageBox.Visibility = Visibility.Visible;
+                    MessageBoxEx.Text = (Application.Current as App)._ResourcesStrins.strLoginFailed2;
+                    timer.Start();
+                }
+            }
+        }
+
+        private void OKButton_Click(object sender, RoutedEventArgs e)
+        {
+            if (txtUser.Text == "")
+            {
+                MessageBox.Show((Application.Current as App)._ResourcesStrins.strEnterUserName);
+            }
+           
+            else if(txtPass.Password=="")
+            {
+                MessageBox.Show((Application.Current as App)._ResourcesStrins.strEnterPassword);
+            }
+            else
+                Connect(this.txtUser.Text,this.txtPass.Password);
+        }
+
+        private void CancelButton_Click(object sender, RoutedEventArgs e)
+        {
+            DialogResult = false;
+        }
+        public void HideLogin()
+        {
+            OKButton.Visibility = Visibility.Collapsed;
+            txtEmail.Visibility = Visibility.Visible;
+            label3.Visibility = Visibility.Visible;
+        }
+        public void ShowLogin()
+        {
+            OKButton.Visibility = Visibility.Visible;
+            txtEmail.Visibility = Visibility.Collapsed;
+            label3.Visibility = Visibility.Collapsed;
+        }
+
+        private void btnSignUp_Click(object sender, RoutedEventArgs e)
+        {
+            _bIsLoginSuccess = false;
+            if (OKButton.Visibility == Visibility.Visible)
+            {
+                HideLogin();
+                return;
+            }
+            else
+                ReadSignUp();
+        }
+        private void ReadSignUp()
+        {
+            if (txtUser.Text == "")
+            {
+                String strMsg = (Application.Current as App)._ResourcesStrins.strEnterUserName;
+                MessageBox.Show(strMsg);
+            }
+
+            else if (txtPass.Password == "")
+            {
+                String strMsg = (Application.Current as App)._ResourcesStrins.strEnterPassword;
+                MessageBox.Show(strMsg);
+            }
+            else if (txtEmail.Text == "")
+            {
+                String strMsg = (Application.Current as App)._ResourcesStrins.strSignupEmail;
+                MessageBox.Show(strMsg);
+            }
+            else
+            {
+                string name = txtUser.Text;
+                string password = txtPass.Password;
+                string email = txtEmail.Text;
+                int i = email.IndexOfAny("@".ToCharArray());
+                if (i == -1)
+                {
+                    String strMsg = (Application.Current as App)._ResourcesStrins.strSignupEmailValid;
+                    MessageBox.Show(strMsg);
+                }
+                else
+                {
+                    string url = "http://socialgalleries.example/social-galleries/index.php/signup2?username=" + Uri.EscapeDataString(name) + "&password=" + Uri.EscapeDataString(password) + "&email=" + Uri.EscapeDataString(email);
+                    System.Net.WebClient web = new System.Net.WebClient();
+                    web.OpenReadAsync(new Uri(url, UriKind.RelativeOrAbsolute));
+                    web.OpenReadCompleted += new System.Net.OpenReadCompletedEventHandler(webSignUp_OpenReadCompleted);
+                }
+            }
+        
+        }
+        private void webSignUp_OpenReadCompleted(object sender, System.Net.OpenReadCompletedEventArgs e)
+        {
+            if (e.Error == null)
+            {
+                StreamReader sr = new StreamReader(e.Result);
+                String strResult = sr.ReadToEnd();
+
+                if (strResult == "success")
+                {
+                    WriterUserInfo();
+                    StackMessageBox.Visibility = Visibility.Visible;
+                    MessageBoxEx.Text = (Application.Current as App)._ResourcesStrins.strSignupSuccess;
+                    timer.Start();
+                    _bIsLoginSuccess = true;
+
+                    (Application.Current as App).App_LoginState = true;
+                    (Application.Current as App).App_Logobitmap = null;
+
+                    txtEmail.Text = "";
+
+                }
+                else 
+                {
+                    if (strResult == "usererror")
+                    {
+                        StackMessageBox.Visibility = Visibility.Visible;
+                        MessageBoxEx.Text = (Application.Current as App)._ResourcesStrins.strSignupUserError;
+                        timer.Start();
+                    }
+                    else if (strResult == "emailerror")
+                    {
+                        StackMessageBox.Visibility = Visibility.Visible;
+                        MessageBoxEx.Text = (Application.Current as App)._ResourcesStrins.strSignupEmailError;
+                        timer.Start();
+                    }
+                }
+                
+            }
+        }
+        private void WriterUserInfo() 
+        {
+            
+            string username = txtUser.Text;
+            string userpassword = txtPass.Password;
+            using (IsolatedStorageFile store = IsolatedStorageFile.GetUserStoreForApplication())
+            {
+                using (IsolatedStorageFileStream fs = new IsolatedStorageFileStream("Data.txt", FileMode.OpenOrCreate, store))
+                    using (StreamWriter sw = new StreamWriter(fs))
+                    {
+                        MainPage mainPage = (MainPage)Application.Current.RootVisual;
+                        mainPage.strUserName = username;
+                        string _t = "UserName:" + username + ";" + "Password:" + userpassword + ";";
+                        sw.WriteLine(_t);
+
+                        sw.Close();
+                        store.Dispose();
+                    }
+            }
+            (Application.Current as App).App_Logobitmap = null;
+
+            WriteLoginState(true);
+        }
+
+        private void WriteLoginState(bool bValue)
+        {
+            string stValue = bValue.ToString();
+            using (IsolatedStorageFile store = IsolatedStorageFile.GetUserStoreForApplication())
+            {
+                using (IsolatedStorageFileStream fs = new IsolatedStorageFileStream("LoginState.txt", FileMode.OpenOrCreate, store))
+                    using (StreamWriter sw = new StreamWriter(fs))
+                    {
+                        sw.WriteLine(stValue);
+
+                        sw.Close();
+                        store.Dispose();
+                    }
+            }
+        }
+
+        private void Border_MouseLeftButtonUp(object sender, System.Windows.Input.MouseButtonEventArgs e)
+        {
+            timer.Stop();
+            StackMessageBox.Visibility = Visibility.Collapsed;
+            MessageBoxEx.Text = "";
+            if (_bIsLoginSuccess)
+                DialogResult = true;
+        }
+        private void timer_Tick(object sender, EventArgs e)
+        {
+            timer.Stop();
+            StackMessageBox.Visibility = Visibility.Collapsed;
+            MessageBoxEx.Text = "";
+            if (_bIsLoginSuccess)
+                DialogResult = true;
+        }
+
+    }
+
+
+}
