@@ -118,6 +118,7 @@ namespace GifWebcamEffect
                 IsolatedStorageFileStream isoFileStream = new IsolatedStorageFileStream("LoginState.txt", FileMode.OpenOrCreate,iso);
                 StreamReader reader = new StreamReader(isoFileStream);
                 string strContent = reader.ReadToEnd();
+                isoFileStream.Dispose();
                 //初始空文本的长度为0
                 if (strContent.Length > 3)
                 {

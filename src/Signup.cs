@@ -1,0 +1,11 @@
+namespace GifWebcamEffect
+{
+    public class Signup
+    {
+        public void PopupSignupDialog()
+        {
+            Login loginDialog = new Login();
+            loginDialog.Show();
+        }
+    }
+}

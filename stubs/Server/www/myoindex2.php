@@ -1,0 +1,4 @@
+<html>
+<head><title>Portal</title></head>
+<body>Banner</body>
+</html>
