@@ -7,6 +7,7 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
+using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using GifWebcamEffect;
 using Silverlight;
@@ -109,6 +110,8 @@ namespace Host
             }
             if (element is RangeBase)
                 state += ", value " + ((RangeBase)element).Value + " of " + ((RangeBase)element).Maximum;
+            if (element is PlaneProjection)
+                state += ", rotation x " + ((PlaneProjection)element).RotationX + ", y " + ((PlaneProjection)element).RotationY;
             if (element is Image)
                 state += ", picture " + Picture(((Image)element).Source);
             return state;

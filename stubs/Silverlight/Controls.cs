@@ -246,7 +246,7 @@ namespace System.Windows.Controls
                 _dialogResult = value;
                 if (Plugin.Windows.Remove(this))
                 {
-                    Console.WriteLine("window closed: " + Title);
+                    Console.WriteLine("window closed: " + (Title ?? GetType().Name));
                     if (Closed != null)
                         Closed(this, EventArgs.Empty);
                 }
@@ -256,7 +256,7 @@ namespace System.Windows.Controls
         public void Show()
         {
             Plugin.Windows.Add(this);
-            Console.WriteLine("window opened: " + Title);
+            Console.WriteLine("window opened: " + (Title ?? GetType().Name));
             Plugin.Show(this);
         }
     }

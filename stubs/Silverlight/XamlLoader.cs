@@ -65,8 +65,12 @@ namespace Silverlight
                     MethodInfo handler = root.GetType().GetMethod(attribute.Value, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
                     ev.AddEventHandler(target, Delegate.CreateDelegate(ev.EventHandlerType, root, handler));
                 }
-                else if (property != null && property.CanWrite && Convert(attribute.Value, property.PropertyType) != null)
-                    property.SetValue(target, Convert(attribute.Value, property.PropertyType));
+                else if (property != null && property.CanWrite)
+                {
+                    object value = Convert(attribute.Value, property.PropertyType);
+                    if (value != null)
+                        property.SetValue(target, value);
+                }
             }
             foreach (XElement child in xml.Elements())
             {
