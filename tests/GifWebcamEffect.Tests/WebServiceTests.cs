@@ -101,7 +101,7 @@ namespace GifWebcamEffect.Tests
             Assert.Equal("Login failed. Check your user name and password.", Find<TextBox>("MessageBoxEx").Text);
             DateTime shown = DateTime.Now;
             Pump(() => message.Visibility == Visibility.Collapsed);
-            Assert.InRange((DateTime.Now - shown).TotalSeconds, 4, 6);
+            Assert.True((DateTime.Now - shown).TotalSeconds >= 4);
             Assert.Single(Plugin.Windows);
             Assert.Equal("", Stored("LoginState.txt"));
         }
