@@ -51,7 +51,7 @@ namespace GifWebcamEffect
         private FromResourceGetBitmap getbitmap = new FromResourceGetBitmap();
         private List<WriteableBitmap> _SourceImages = new List<WriteableBitmap>();
 
-        int _everytimeRotateAngle;
+        double _everytimeRotateAngle;
 
         #endregion
 
@@ -73,10 +73,8 @@ namespace GifWebcamEffect
             _strFrameName = _mainpage._iSelectFrameName;
             _strEffectName = _mainpage._iSelectEffectName;
 
-            // Integer division gives the per-frame step in degrees. For example, 12 frames give
-            // 30°, but 7 frames give 51°, so the cube turns 357° rather than a full circle. A
-            // frame count of 0 throws DivideByZeroException, and counts over 360 give a step of 0.
-            _everytimeRotateAngle = 360 / _mainpage._frameNum;
+            // The per-frame step in degrees, so that the frames turn the cube one full circle.
+            _everytimeRotateAngle = 360.0 / _mainpage._frameNum;
 
 
             _LayoutRoot.Background = new SolidColorBrush(Colors.Transparent);

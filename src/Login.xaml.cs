@@ -59,6 +59,7 @@ namespace GifWebcamEffect
             {
                 StreamReader sr = new StreamReader(e.Result);
                 String strResult = sr.ReadToEnd();
+                sr.Close();
                 if (strResult == "success")
                 {
                     WriterUserInfo();
@@ -161,6 +162,7 @@ namespace GifWebcamEffect
             {
                 StreamReader sr = new StreamReader(e.Result);
                 String strResult = sr.ReadToEnd();
+                sr.Close();
 
                 if (strResult == "success")
                 {
@@ -198,15 +200,14 @@ namespace GifWebcamEffect
         {
             
             string username = txtUser.Text;
-            string userpassword = txtPass.Password;
             using (IsolatedStorageFile store = IsolatedStorageFile.GetUserStoreForApplication())
             {
-                using (IsolatedStorageFileStream fs = new IsolatedStorageFileStream("Data.txt", FileMode.OpenOrCreate, store))
+                using (IsolatedStorageFileStream fs = new IsolatedStorageFileStream("Data.txt", FileMode.Create, store))
                     using (StreamWriter sw = new StreamWriter(fs))
                     {
                         MainPage mainPage = (MainPage)Application.Current.RootVisual;
                         mainPage.strUserName = username;
-                        string _t = "UserName:" + username + ";" + "Password:" + userpassword + ";";
+                        string _t = "UserName:" + username + ";";
                         sw.WriteLine(_t);
 
                         sw.Close();

@@ -248,6 +248,7 @@ namespace GifWebcamEffect
             {
                 StreamReader reader = new StreamReader(e.Result);               
                 string strmsg = reader.ReadToEnd();
+                reader.Close();
                 FindTitle(strmsg);
             }
         }
@@ -359,8 +360,11 @@ namespace GifWebcamEffect
        
         private void AdjustBitmapSize()
         {
-            int inputWidth = Convert.ToInt32(this.textWidth.Text);
-            int inputHeight = Convert.ToInt32(this.textHeight.Text);
+            int inputWidth;
+            int inputHeight;
+            if (!int.TryParse(this.textWidth.Text, out inputWidth) || inputWidth <= 0)
+                inputWidth = _maxSaveWidth;
+            int.TryParse(this.textHeight.Text, out inputHeight);
 
             if (inputWidth >= _maxSaveWidth)//保存图片大小宽度超出限度
             {
@@ -664,6 +668,7 @@ namespace GifWebcamEffect
 
                 StreamReader reader = new StreamReader(e.Result);
                 string strmsg = reader.ReadToEnd();
+                reader.Close();
                 if (strmsg == "success")
                 {
                     saveGif();

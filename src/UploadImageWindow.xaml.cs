@@ -80,8 +80,13 @@ namespace GifWebcamEffect
             WebClient web = new WebClient();
             web.OpenWriteCompleted += (sender, e) =>
             {
-                PushData(data, e.Result);
-                e.Result.Close();
+                if (e.Error == null)
+                {
+                    PushData(data, e.Result);
+                    e.Result.Close();
+                }
+                else
+                    _Progressbartimer.Stop();
                 data.Close();
             };
             web.WriteStreamClosed += new WriteStreamClosedEventHandler(c_WriteStreamClosed);
@@ -92,6 +97,11 @@ namespace GifWebcamEffect
         void c_WriteStreamClosed(object sender, WriteStreamClosedEventArgs args)
         {
             ((WebClient)sender).CancelAsync();
+            if (args.Error != null)
+            {
+                _Progressbartimer.Stop();
+                return;
+            }
      
             stackPanel1.Visibility = Visibility.Visible ;
 

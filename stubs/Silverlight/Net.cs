@@ -87,6 +87,7 @@ namespace System.Net
 
     public class OpenWriteCompletedEventArgs : EventArgs
     {
+        public Exception Error { get; internal set; }
         public Stream Result { get; internal set; }
     }
 

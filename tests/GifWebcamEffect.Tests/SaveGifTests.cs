@@ -41,6 +41,22 @@ namespace GifWebcamEffect.Tests
         }
 
         [Theory]
+        [InlineData("abc")]
+        [InlineData("0")]
+        public void SaveWithoutAUsableWidthUsesTheLargest(string width)
+        {
+            Camera(Red);
+            Start();
+            TakeSnapshots(1);
+            Find<TextBox>("textWidth").Text = width;
+            Find<TextBox>("textHeight").Text = "";
+            List<Frame> frames = Frames(Save());
+
+            Assert.Equal("640", Find<TextBox>("textWidth").Text);
+            Assert.Equal(640 * 480 * 4, frames[0].Data.Length);
+        }
+
+        [Theory]
         [InlineData(0, 500)]
         [InlineData(1, 200)]
         [InlineData(2, 70)]
@@ -122,7 +138,7 @@ namespace GifWebcamEffect.Tests
         public void UploadSendsTheGifToTheGalleryAndOpensItsLink()
         {
             string user = "uploader" + Environment.ProcessId;
-            Store("Data.txt", "UserName:" + user + ";Password:pw;");
+            Store("Data.txt", "UserName:" + user + ";");
             Camera(Red);
             Start();
             TakeSnapshots(1);
@@ -145,6 +161,26 @@ namespace GifWebcamEffect.Tests
             Click("button1");
             Assert.Contains("navigate: " + gallery + " _blank", Output);
             Assert.Empty(Plugin.Windows);
+        }
+
+        [Fact]
+        public void RefusedUploadShowsNoGalleryLink()
+        {
+            Camera(Red);
+            Start();
+            TakeSnapshots(1);
+            Click("chkIsUpLoad");
+            Find<TextBox>("textWidth").Text = "40";
+            Save();
+
+            Pump(() => Output.Contains("uploader//?filename="));
+            for (int i = 0; i < 40; i++)
+            {
+                Plugin.RunOnce();
+                Thread.Sleep(10);
+            }
+            Assert.False(Find<Button>("button1").IsEnabled);
+            Assert.Equal("", Find<TextBox>("textBox1").Text);
         }
 
         [Fact]

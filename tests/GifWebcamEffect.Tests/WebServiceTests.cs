@@ -27,7 +27,7 @@ namespace GifWebcamEffect.Tests
 
             Pump(() => Find<TextBox>("MessageBoxEx").Text != "");
             Assert.Equal("You have signed up. Welcome!", Find<TextBox>("MessageBoxEx").Text);
-            Assert.Equal("UserName:" + name + ";Password:secret;", Stored("Data.txt").Trim());
+            Assert.Equal("UserName:" + name + ";", Stored("Data.txt").Trim());
             Assert.Equal("True", Stored("LoginState.txt").Trim());
             Assert.Null(App.App_Logobitmap);
             Assert.Equal(name, Page.strUserName);
@@ -81,7 +81,7 @@ namespace GifWebcamEffect.Tests
 
             Pump(() => Plugin.Windows.Count == 0);
             Assert.Null(App.App_Logobitmap);
-            Assert.Equal("UserName:" + name + ";Password:pw;", Stored("Data.txt").Trim());
+            Assert.Equal("UserName:" + name + ";", Stored("Data.txt").Trim());
             Assert.Equal("True", Stored("LoginState.txt").Trim());
 
             Assert.Equal("Log in", OpenDialog().Title);
