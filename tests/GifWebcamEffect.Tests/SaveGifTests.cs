@@ -111,11 +111,7 @@ namespace GifWebcamEffect.Tests
             Start();
             TakeSnapshots(1);
             Pump(() => Output.Contains("myoindex.php -> "));
-            for (int i = 0; i < 20; i++)
-            {
-                Plugin.RunOnce();
-                Thread.Sleep(10);
-            }
+            Settle();
             Click("btnSave");
 
             Assert.DoesNotContain("save dialog", Output);
@@ -174,11 +170,7 @@ namespace GifWebcamEffect.Tests
             Save();
 
             Pump(() => Output.Contains("uploader//?filename="));
-            for (int i = 0; i < 40; i++)
-            {
-                Plugin.RunOnce();
-                Thread.Sleep(10);
-            }
+            Settle();
             Assert.False(Find<Button>("button1").IsEnabled);
             Assert.Equal("", Find<TextBox>("textBox1").Text);
         }
@@ -209,6 +201,16 @@ namespace GifWebcamEffect.Tests
             Plugin.Input.Add(path);
             Pump(() => Plugin.Click(Plugin.Find("btnSave")) && Output.Contains("save dialog"));
             return path;
+        }
+
+        // Runs the UI loop for a while, for a step that should not come.
+        private static void Settle()
+        {
+            for (int i = 0; i < 40; i++)
+            {
+                Plugin.RunOnce();
+                Thread.Sleep(10);
+            }
         }
 
         private static List<Frame> Frames(string path)
