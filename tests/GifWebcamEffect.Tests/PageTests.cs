@@ -9,7 +9,7 @@ using Xunit;
 
 namespace GifWebcamEffect.Tests
 {
-    // Jobs 1 to 7: start, camera, snapshots, preview, delete, background choice.
+    // Start, camera, snapshots, preview, delete and the background choice.
     public class PageTests : TestBase
     {
         private const uint Red = 0xFF0000;

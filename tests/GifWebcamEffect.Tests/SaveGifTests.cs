@@ -13,7 +13,7 @@ using Xunit;
 
 namespace GifWebcamEffect.Tests
 {
-    // Jobs 8 and 9, with the GIF's side of jobs 6 and 7: the saved file read back with StbImageSharp.
+    // Save and upload, with the GIF's background and speed: the saved file read back with StbImageSharp.
     public class SaveGifTests : TestBase
     {
         private const uint Red = 0xFF0000;

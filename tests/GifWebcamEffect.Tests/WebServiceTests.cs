@@ -8,7 +8,7 @@ using Xunit;
 
 namespace GifWebcamEffect.Tests
 {
-    // Jobs 10 to 12: sign up, log in and the portal page's keywords, against the server stand-in.
+    // Sign up, log in and the portal page's keywords, against the server stand-in.
     public class WebServiceTests : TestBase
     {
         private static int _users;
