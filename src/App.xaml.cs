@@ -6,7 +6,7 @@ namespace GifWebcamEffect
 {
     public partial class App : Application
     {
-        public ResourcesStrings _ResourcesStrins = new ResourcesStrings();
+        public ResourcesStrings _ResourcesStrings = new ResourcesStrings();
         public bool App_LoginState = false;
         public WriteableBitmap App_Logobitmap = null;
 

@@ -25,9 +25,9 @@ namespace GifWebcamEffect
         public void ChangedTitle()
         {
             if((Application.Current as App).App_LoginState)
-                Title = (Application.Current as App)._ResourcesStrins.strLoginTitle;
+                Title = (Application.Current as App)._ResourcesStrings.strLoginTitle;
             else
-                Title = (Application.Current as App)._ResourcesStrins.strSignupTitle;
+                Title = (Application.Current as App)._ResourcesStrings.strSignupTitle;
         }
 
         public event EventHandler<EventArgs> MessageBoxChange;
@@ -68,7 +68,7 @@ namespace GifWebcamEffect
                 else
                 {
                     StackMessageBox.Visibility = Visibility.Visible;
-                    MessageBoxEx.Text = (Application.Current as App)._ResourcesStrins.strLoginFailed2;
+                    MessageBoxEx.Text = (Application.Current as App)._ResourcesStrings.strLoginFailed2;
                     timer.Start();
                 }
             }
@@ -78,12 +78,12 @@ namespace GifWebcamEffect
         {
             if (txtUser.Text == "")
             {
-                MessageBox.Show((Application.Current as App)._ResourcesStrins.strEnterUserName);
+                MessageBox.Show((Application.Current as App)._ResourcesStrings.strEnterUserName);
             }
            
             else if(txtPass.Password=="")
             {
-                MessageBox.Show((Application.Current as App)._ResourcesStrins.strEnterPassword);
+                MessageBox.Show((Application.Current as App)._ResourcesStrings.strEnterPassword);
             }
             else
                 Connect(this.txtUser.Text,this.txtPass.Password);
@@ -121,18 +121,18 @@ namespace GifWebcamEffect
         {
             if (txtUser.Text == "")
             {
-                String strMsg = (Application.Current as App)._ResourcesStrins.strEnterUserName;
+                String strMsg = (Application.Current as App)._ResourcesStrings.strEnterUserName;
                 MessageBox.Show(strMsg);
             }
 
             else if (txtPass.Password == "")
             {
-                String strMsg = (Application.Current as App)._ResourcesStrins.strEnterPassword;
+                String strMsg = (Application.Current as App)._ResourcesStrings.strEnterPassword;
                 MessageBox.Show(strMsg);
             }
             else if (txtEmail.Text == "")
             {
-                String strMsg = (Application.Current as App)._ResourcesStrins.strSignupEmail;
+                String strMsg = (Application.Current as App)._ResourcesStrings.strSignupEmail;
                 MessageBox.Show(strMsg);
             }
             else
@@ -143,7 +143,7 @@ namespace GifWebcamEffect
                 int i = email.IndexOfAny("@".ToCharArray());
                 if (i == -1)
                 {
-                    String strMsg = (Application.Current as App)._ResourcesStrins.strSignupEmailValid;
+                    String strMsg = (Application.Current as App)._ResourcesStrings.strSignupEmailValid;
                     MessageBox.Show(strMsg);
                 }
                 else
@@ -168,7 +168,7 @@ namespace GifWebcamEffect
                 {
                     WriterUserInfo();
                     StackMessageBox.Visibility = Visibility.Visible;
-                    MessageBoxEx.Text = (Application.Current as App)._ResourcesStrins.strSignupSuccess;
+                    MessageBoxEx.Text = (Application.Current as App)._ResourcesStrings.strSignupSuccess;
                     timer.Start();
                     _bIsLoginSuccess = true;
 
@@ -183,13 +183,13 @@ namespace GifWebcamEffect
                     if (strResult == "usererror")
                     {
                         StackMessageBox.Visibility = Visibility.Visible;
-                        MessageBoxEx.Text = (Application.Current as App)._ResourcesStrins.strSignupUserError;
+                        MessageBoxEx.Text = (Application.Current as App)._ResourcesStrings.strSignupUserError;
                         timer.Start();
                     }
                     else if (strResult == "emailerror")
                     {
                         StackMessageBox.Visibility = Visibility.Visible;
-                        MessageBoxEx.Text = (Application.Current as App)._ResourcesStrins.strSignupEmailError;
+                        MessageBoxEx.Text = (Application.Current as App)._ResourcesStrings.strSignupEmailError;
                         timer.Start();
                     }
                 }

@@ -79,14 +79,14 @@ namespace GifWebcamEffect
             _Repeat = 10; 
             _VideoDeviceNameList = CaptureDeviceConfiguration.GetAvailableVideoCaptureDevices();
             //设置控件
-            cboGifFrameRate.Items.Add(((App)System.Windows.Application.Current)._ResourcesStrins.strFrameRateSlow);//慢
-            cboGifFrameRate.Items.Add(((App)System.Windows.Application.Current)._ResourcesStrins.strFrameRateNormal);//正常
-            cboGifFrameRate.Items.Add(((App)System.Windows.Application.Current)._ResourcesStrins.strFrameRateFast);//快
+            cboGifFrameRate.Items.Add(((App)System.Windows.Application.Current)._ResourcesStrings.strFrameRateSlow);//慢
+            cboGifFrameRate.Items.Add(((App)System.Windows.Application.Current)._ResourcesStrings.strFrameRateNormal);//正常
+            cboGifFrameRate.Items.Add(((App)System.Windows.Application.Current)._ResourcesStrings.strFrameRateFast);//快
             cboGifFrameRate.SelectedIndex = 1;
 
-            cboSenseofRotetion.Items.Add(((App)System.Windows.Application.Current)._ResourcesStrins.strHorizontal);
-            cboSenseofRotetion.Items.Add(((App)System.Windows.Application.Current)._ResourcesStrins.strVertical);
-            cboSenseofRotetion.Items.Add(((App)System.Windows.Application.Current)._ResourcesStrins.strSeeSixSide);         
+            cboSenseofRotetion.Items.Add(((App)System.Windows.Application.Current)._ResourcesStrings.strHorizontal);
+            cboSenseofRotetion.Items.Add(((App)System.Windows.Application.Current)._ResourcesStrings.strVertical);
+            cboSenseofRotetion.Items.Add(((App)System.Windows.Application.Current)._ResourcesStrings.strSeeSixSide);         
             cboSenseofRotetion.SelectedIndex = 2;  
             #endregion
 
@@ -316,7 +316,7 @@ namespace GifWebcamEffect
 
             if (_listWbBitmap.Count == 6)//只能保存6张图片
             {
-                System.Windows.MessageBox.Show(((App)System.Windows.Application.Current)._ResourcesStrins.strOnlyShowSixPicture);    
+                System.Windows.MessageBox.Show(((App)System.Windows.Application.Current)._ResourcesStrings.strOnlyShowSixPicture);    
                 return;
             }
 
@@ -679,7 +679,7 @@ namespace GifWebcamEffect
                     #region
                     if (_bIsConnectHttp)//无网络错误
                     {
-                        string strValue = ((App)System.Windows.Application.Current)._ResourcesStrins.strLoginTips;
+                        string strValue = ((App)System.Windows.Application.Current)._ResourcesStrings.strLoginTips;
                         showMessageBox(strValue);
                     }
                     else

@@ -34,7 +34,7 @@ namespace GifWebcamEffect
             _strUserName = strUserName;
             _strPassword = strPassword;
     
-            Title = (Application.Current as App)._ResourcesStrins.strUploadTitle;
+            Title = (Application.Current as App)._ResourcesStrings.strUploadTitle;
         }
         void _Progressbartimer_Tick(object sender, EventArgs args)
         {
