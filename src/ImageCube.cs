@@ -70,8 +70,8 @@ namespace GifWebcamEffect
                 _SourceImages.Add(_mainpage._SourceImages[i]);
             }
 
-            _strFrameName = _mainpage._iSelectFrameName;
-            _strEffectName = _mainpage._iSelectEffectName;
+            _strFrameName = _mainpage._strSelectFrameName;
+            _strEffectName = _mainpage._strSelectEffectName;
 
             // The per-frame step in degrees, so that the frames turn the cube one full circle.
             _everytimeRotateAngle = 360.0 / _mainpage._frameNum;

@@ -29,7 +29,7 @@ namespace GifWebcamEffect
     {  
         private string _strSaveNameSuffix = "";
  
-        private ReadOnlyCollection<VideoCaptureDevice> _VideoDeviceNameList;
+        private ReadOnlyCollection<VideoCaptureDevice> _VideoDeviceList;
         private int _maxSaveWidth = 640;
 
         private List<WriteableBitmap> _listWbBitmap = new List<WriteableBitmap>();
@@ -43,8 +43,8 @@ namespace GifWebcamEffect
         private bool _isAlrolor3 = false;
    
         private bool isStartSnapShot = false;
-        public string _iSelectEffectName = "BgEffect/bg1";
-        public string _iSelectFrameName = "frame/frame1[1].jpg";
+        public string _strSelectEffectName = "BgEffect/bg1";
+        public string _strSelectFrameName = "frame/frame1[1].jpg";
         private int _FrameRate;
         private int _InterValTimer = 10;
         private int _iFrameIndex = 0;
@@ -59,8 +59,8 @@ namespace GifWebcamEffect
         private int  _SelectSenseRotate = 2;
      
         //音效
-        SoundEffect _laserShotEffectExplosion = null;
-        SoundEffectInstance instanceExplosion = null;
+        SoundEffect _snapshotSound = null;
+        SoundEffectInstance _snapshotSoundInstance = null;
         
         #region 摄像头设备
         CaptureSource camera = new CaptureSource();
@@ -77,7 +77,7 @@ namespace GifWebcamEffect
             # region 获得参数及设置
             _FrameRate = 5;
             _Repeat = 10; 
-            _VideoDeviceNameList = CaptureDeviceConfiguration.GetAvailableVideoCaptureDevices();
+            _VideoDeviceList = CaptureDeviceConfiguration.GetAvailableVideoCaptureDevices();
             //设置控件
             cboGifFrameRate.Items.Add(((App)System.Windows.Application.Current)._ResourcesStrings.strFrameRateSlow);//慢
             cboGifFrameRate.Items.Add(((App)System.Windows.Application.Current)._ResourcesStrings.strFrameRateNormal);//正常
@@ -94,7 +94,7 @@ namespace GifWebcamEffect
             for (int i = 1; i < 37; i++)
             {
                 string PictureName = "bg" + i.ToString();
-                getResourceBitmap2(PictureName);
+                getBgEffectBitmaps(PictureName);
             }
             _TimerShowMessage.Interval = new TimeSpan(0, 0, 0, 10);//运行一次的延时秒数(后来经常更改这个时间)
             _TimerShowMessage.Tick += new EventHandler(_TimerShowMessage_Tick);
@@ -238,7 +238,7 @@ namespace GifWebcamEffect
 
             #endregion
 
-            AddExplosionSound();
+            AddSnapshotSound();
         }
 
 
@@ -295,9 +295,9 @@ namespace GifWebcamEffect
         {     
             if (camera.State == CaptureState.Started)
                 camera.Stop();
-            if (CaptureDeviceConfiguration.RequestDeviceAccess() && _VideoDeviceNameList.Count > 0 && _VideoDeviceNameList[0]!= null)//选择默认摄像头
+            if (CaptureDeviceConfiguration.RequestDeviceAccess() && _VideoDeviceList.Count > 0 && _VideoDeviceList[0]!= null)//选择默认摄像头
             {
-                camera.VideoCaptureDevice = _VideoDeviceNameList[0];
+                camera.VideoCaptureDevice = _VideoDeviceList[0];
                 VideoBrush videoBrush = new VideoBrush();
                 videoBrush.SetSource(camera);
                 rectVideo.Fill = videoBrush;
@@ -320,7 +320,7 @@ namespace GifWebcamEffect
                 return;
             }
 
-            instanceExplosion.Play();
+            _snapshotSoundInstance.Play();
 
             //解决电脑拍照变性问题，设置Stretch="Fill"发生变形
             System.Windows.Media.Imaging.WriteableBitmap bitmap = new System.Windows.Media.Imaging.WriteableBitmap((UIElement)rectVideo,null);
@@ -439,7 +439,7 @@ namespace GifWebcamEffect
             {
                 if (BgEffectStcakPanel.Children[i] == (Image)sender)
                 {
-                    _iSelectEffectName = "BgEffect/bg" + i.ToString();
+                    _strSelectEffectName = "BgEffect/bg" + i.ToString();
                 }
             }
 
@@ -450,7 +450,7 @@ namespace GifWebcamEffect
         #endregion
 
         #region 加载资源
-        private void getResourceBitmap2(string strFileName)
+        private void getBgEffectBitmaps(string strFileName)
         {
             BgEffectBitmap pBgEffectBitmap = new BgEffectBitmap();        
             string PictName = "";
@@ -466,17 +466,17 @@ namespace GifWebcamEffect
 
         private void GetFrameByRandNum()
         {
-            System.Random Randomrame = new System.Random((DateTime.Now).Millisecond);
-            _iSelectFrameName = "frame/frame" + Randomrame.Next(1, 32)+ "[1].jpg";
+            System.Random randomFrame = new System.Random((DateTime.Now).Millisecond);
+            _strSelectFrameName = "frame/frame" + randomFrame.Next(1, 32)+ "[1].jpg";
         }
         #endregion
 
         #region 音效
-        private void AddExplosionSound()
+        private void AddSnapshotSound()
         {
             StreamResourceInfo sri = System.Windows.Application.GetResourceStream(new Uri("sound/snapshot.wav", UriKind.RelativeOrAbsolute));
-            _laserShotEffectExplosion = SoundEffect.FromStream(sri.Stream);
-            instanceExplosion = _laserShotEffectExplosion.CreateInstance();
+            _snapshotSound = SoundEffect.FromStream(sri.Stream);
+            _snapshotSoundInstance = _snapshotSound.CreateInstance();
             sri.Stream.Dispose();
             sri.Stream.Close(); 
         }
@@ -531,27 +531,27 @@ namespace GifWebcamEffect
                 {
                     image105.Visibility = System.Windows.Visibility.Visible;
                     image106.Visibility = System.Windows.Visibility.Visible;
-                    SetSenseofRotetion(-90, 90, 0, -180, 0, 0, 1.5, 0);            
+                    SetSenseOfRotation(-90, 90, 0, -180, 0, 0, 1.5, 0);            
                     this._SelectSenseRotate = 0;
                 }
                 else if (cboSenseofRotetion.SelectedIndex == 1)//垂直
                 {
                     image105.Visibility = System.Windows.Visibility.Collapsed;
                     image106.Visibility = System.Windows.Visibility.Collapsed;
-                    SetSenseofRotetion(-90, 90, 0, -180, 0, 0, 0, 1.5);             
+                    SetSenseOfRotation(-90, 90, 0, -180, 0, 0, 0, 1.5);             
                     this._SelectSenseRotate = 1;
                 }
                 else if (cboSenseofRotetion.SelectedIndex == 2)//看六个面
                 {
                     image105.Visibility = System.Windows.Visibility.Visible;
                     image106.Visibility = System.Windows.Visibility.Visible;
-                    SetSenseofRotetion(-135, -45, 45, 135, 45, 45, 1.5, 0);   
+                    SetSenseOfRotation(-135, -45, 45, 135, 45, 45, 1.5, 0);   
                     this._SelectSenseRotate = 2;
                 }
             }
         }
 
-        private void SetSenseofRotetion(int x1,int x2,int x3,int x4,int x5,int x6,double rotateY,double rotateX)
+        private void SetSenseOfRotation(int x1,int x2,int x3,int x4,int x5,int x6,double rotateY,double rotateX)
         {
             Image1Projection.RotationY = 0;
             Image2Projection.RotationY = 0;
@@ -656,12 +656,12 @@ namespace GifWebcamEffect
             string partialSourcePath = string.Format("?username={0}&password={1}", Uri.EscapeDataString(userName ?? ""), Uri.EscapeDataString(userPassword ?? ""));
             string Url = "http://www.portal.example/social-galleries/index.php/login2/" + partialSourcePath;
             WebClient webClient = new WebClient();
-            webClient.OpenReadCompleted += new OpenReadCompletedEventHandler(webClient_OpenReadCompleted2);
+            webClient.OpenReadCompleted += new OpenReadCompletedEventHandler(webClient_LoginCompleted);
             webClient.OpenReadAsync(new Uri(Url));
         }
 
 
-        void webClient_OpenReadCompleted2(object sender, OpenReadCompletedEventArgs e)
+        void webClient_LoginCompleted(object sender, OpenReadCompletedEventArgs e)
         {
             if (e.Error == null)
             {
@@ -769,7 +769,7 @@ namespace GifWebcamEffect
                 return;
             }   
 
-            Stream dcodeStream = null;
+            Stream gifStream = null;
                 
             #region  保存GIF文件
             SaveFileDialog sfd = new SaveFileDialog();
@@ -783,9 +783,9 @@ namespace GifWebcamEffect
                 Get3DCubeRotateBitmap();
 
                 AnimatedGifEncoder encoder = new AnimatedGifEncoder(this);
-                Stream str = sfd.OpenFile();
+                Stream fileStream = sfd.OpenFile();
                 encoder.logo_bitmap = ((App)System.Windows.Application.Current).App_Logobitmap;
-                encoder.Start(str);
+                encoder.Start(fileStream);
                 encoder.SetTransparent(System.Windows.Media.Colors.Transparent);
                 encoder.SetRepeat(0);
                 encoder.SetDelay(1000 / _FrameRate); //设置帧速率
@@ -797,12 +797,12 @@ namespace GifWebcamEffect
                 }
                 encoder.Finish();
 
-                long streamLength = str.Length;
+                long streamLength = fileStream.Length;
                 byte[] buffer = new byte[streamLength];
-                str.Seek(0, System.IO.SeekOrigin.Begin);
-                str.Read(buffer, 0, (int)streamLength);
-                dcodeStream = new System.IO.MemoryStream(buffer, 0, (int)streamLength);
-                str.Close();
+                fileStream.Seek(0, System.IO.SeekOrigin.Begin);
+                fileStream.Read(buffer, 0, (int)streamLength);
+                gifStream = new System.IO.MemoryStream(buffer, 0, (int)streamLength);
+                fileStream.Close();
             }
 
             #endregion
@@ -811,9 +811,9 @@ namespace GifWebcamEffect
                 {
                     int second = System.DateTime.Now.Second;
             
-                    if (dcodeStream != null && dcodeStream.Length > 0)
+                    if (gifStream != null && gifStream.Length > 0)
                     {
-                        UploadImageWindow upImgWindow = new UploadImageWindow(second, dcodeStream, strUserName, strPassword);
+                        UploadImageWindow upImgWindow = new UploadImageWindow(second, gifStream, strUserName, strPassword);
                         upImgWindow.Show();
                     }
                 }

@@ -149,7 +149,7 @@ namespace GifWebcamEffect.Tests
             Start();
             Click("image5");
 
-            Assert.Equal("BgEffect/bg5", Page._iSelectEffectName);
+            Assert.Equal("BgEffect/bg5", Page._strSelectEffectName);
             Rectangle tag = Find<Rectangle>("SelectEffectTag");
             Assert.Equal(Canvas.GetLeft(Find<Image>("image5")) - 2, Canvas.GetLeft(tag));
             Assert.Equal(Canvas.GetTop(Find<Image>("image5")) - 2, Canvas.GetTop(tag));
