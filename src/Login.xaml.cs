@@ -62,7 +62,7 @@ namespace GifWebcamEffect
                 sr.Close();
                 if (strResult == "success")
                 {
-                    WriterUserInfo();
+                    WriteUserInfo();
                     DialogResult = true;
                 }
                 else
@@ -166,7 +166,7 @@ namespace GifWebcamEffect
 
                 if (strResult == "success")
                 {
-                    WriterUserInfo();
+                    WriteUserInfo();
                     StackMessageBox.Visibility = Visibility.Visible;
                     MessageBoxEx.Text = (Application.Current as App)._ResourcesStrings.strSignupSuccess;
                     timer.Start();
@@ -196,7 +196,7 @@ namespace GifWebcamEffect
                 
             }
         }
-        private void WriterUserInfo() 
+        private void WriteUserInfo() 
         {
             
             string username = txtUser.Text;

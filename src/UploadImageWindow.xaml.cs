@@ -89,12 +89,12 @@ namespace GifWebcamEffect
                     _Progressbartimer.Stop();
                 data.Close();
             };
-            web.WriteStreamClosed += new WriteStreamClosedEventHandler(c_WriteStreamClosed);
+            web.WriteStreamClosed += new WriteStreamClosedEventHandler(web_WriteStreamClosed);
             web.OpenWriteAsync(builder.Uri);
             _Progressbartimer.Start();
         }
 
-        void c_WriteStreamClosed(object sender, WriteStreamClosedEventArgs args)
+        void web_WriteStreamClosed(object sender, WriteStreamClosedEventArgs args)
         {
             ((WebClient)sender).CancelAsync();
             if (args.Error != null)
@@ -125,17 +125,17 @@ namespace GifWebcamEffect
         private void SetRandName()
         {
             _strFileName = "";
-            int d_second = System.DateTime.Now.Millisecond;
+            int ms = System.DateTime.Now.Millisecond;
             int ss=System.DateTime.Now.Second;
             int mm = System.DateTime.Now.Minute;
             int hh = System.DateTime.Now.Hour;
             int MM = System.DateTime.Now.Month;
             int yy = System.DateTime.Now.Year;
             int dd = System.DateTime.Now.Day;
-            _strFileName = yy.ToString() + MM.ToString() + dd.ToString() + hh.ToString() + mm.ToString() + ss.ToString() + d_second.ToString();
-            FindWord(rand.Next(1, 10));
-            FindWord(rand.Next(1, 10));
-            FindWord(rand.Next(1, 10));
+            _strFileName = yy.ToString() + MM.ToString() + dd.ToString() + hh.ToString() + mm.ToString() + ss.ToString() + ms.ToString();
+            AddLetter(rand.Next(1, 10));
+            AddLetter(rand.Next(1, 10));
+            AddLetter(rand.Next(1, 10));
             _strFileName += ".gif";
         }
         private void AddSuffix()
@@ -162,7 +162,7 @@ namespace GifWebcamEffect
             _strFileName += strShowPreName;
         }
 
-        private void FindWord(int iIndex)
+        private void AddLetter(int iIndex)
         {
             switch (iIndex)
             {
