@@ -444,36 +444,36 @@ namespace GifWebcamEffect
             // The background cycles through pictures 1, 2, 3 and back to 1, advancing one picture
             // per rendered frame.
             if (iCurrentPage > 3) iCurrentPage = 1;
-            WriteableBitmap _tmp = null;
+            WriteableBitmap bgPicture = null;
             if (iCurrentPage == 1)
             {
-                _tmp = readResource1();
+                bgPicture = readResource1();
             }
             else if (iCurrentPage == 2)
             {
-                _tmp = readResource2();
+                bgPicture = readResource2();
             }
             else if (iCurrentPage == 3)
             {
-                _tmp = readResource3();
+                bgPicture = readResource3();
             }
 
-            Image _image = new Image();
-            _image.Source = _tmp;
+            Image bgImage = new Image();
+            bgImage.Source = bgPicture;
 
-            int q1 = _wbEffect.PixelWidth;
-            int q2 = _wbEffect.PixelHeight;
+            int effectWidth = _wbEffect.PixelWidth;
+            int effectHeight = _wbEffect.PixelHeight;
             TranslateTransform trans = new TranslateTransform();
             // Tiles the chosen picture across the whole effect bitmap in steps of its own size.
             // Tiles at the right and bottom edges are clipped. A picture with zero width or height
             // would make this loop forever.
-            for (int i = 0; i < q2; i += _tmp.PixelHeight)
+            for (int i = 0; i < effectHeight; i += bgPicture.PixelHeight)
             {
                 trans.Y = i;
-                for (int j = 0; j < q1; j += _tmp.PixelWidth)
+                for (int j = 0; j < effectWidth; j += bgPicture.PixelWidth)
                 {
                     trans.X = j;
-                    _wbEffect.Render(_image, trans);  
+                    _wbEffect.Render(bgImage, trans);  
                 }
 
             }

@@ -247,29 +247,29 @@ namespace gifenc
         {
             return bmp;
         }
-        protected WriteableBitmap getLogoBitmap(WriteableBitmap temp)
+        protected WriteableBitmap getLogoBitmap(WriteableBitmap frame)
         {
             if (logo_bitmap != null)
             {
-                temp.Invalidate();
+                frame.Invalidate();
 
-                Image _i = new Image();
-                _i.Source = logo_bitmap;
-                _i.Width = logo_bitmap.PixelWidth;
-                _i.Height = logo_bitmap.PixelHeight;
-                if (logo_bitmap.PixelWidth > temp.PixelWidth)
+                Image logo = new Image();
+                logo.Source = logo_bitmap;
+                logo.Width = logo_bitmap.PixelWidth;
+                logo.Height = logo_bitmap.PixelHeight;
+                if (logo_bitmap.PixelWidth > frame.PixelWidth)
                 {
-                    _i.Width = temp.PixelWidth;
-                    _i.Height = (double)((double)temp.PixelWidth / (double)logo_bitmap.PixelWidth * logo_bitmap.PixelHeight);
+                    logo.Width = frame.PixelWidth;
+                    logo.Height = (double)frame.PixelWidth / logo_bitmap.PixelWidth * logo_bitmap.PixelHeight;
                 }
-                TranslateTransform tt_m = new TranslateTransform();
-                tt_m.X = temp.PixelWidth - _i.Width;
-                tt_m.Y = temp.PixelHeight - _i.Height;
+                TranslateTransform logoOffset = new TranslateTransform();
+                logoOffset.X = frame.PixelWidth - logo.Width;
+                logoOffset.Y = frame.PixelHeight - logo.Height;
 
-                temp.Render(_i, tt_m);
-                temp.Invalidate();
+                frame.Render(logo, logoOffset);
+                frame.Invalidate();
             }
-            return temp;
+            return frame;
         }
         
         public WriteableBitmap logo_bitmap = null;
