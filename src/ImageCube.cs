@@ -177,7 +177,7 @@ namespace GifWebcamEffect
 
             //左
             _imageLeft = new Image();
-            _imageLeft.Source = (_SourceImages[4]);
+            _imageLeft.Source = _SourceImages[4];
             _imageLeft.Width = _imageWidth;
             _imageLeft.Height = _imageHeight;
             _imageLeft.Stretch = Stretch.Fill;
@@ -204,7 +204,7 @@ namespace GifWebcamEffect
 
             //右
             _imageRight = new Image();
-            _imageRight.Source = (_SourceImages[5]);
+            _imageRight.Source = _SourceImages[5];
             _imageRight.Width = _imageWidth;
             _imageRight.Height = _imageHeight;
             _imageRight.Stretch = Stretch.Fill;
@@ -275,19 +275,19 @@ namespace GifWebcamEffect
                     if (_imageBackProjection.RotationY > 90 && _imageBackProjection.RotationY < 270)
                         Canvas.SetZIndex(_imageBack, 7);
                     else
-                    Canvas.SetZIndex(_imageBack, (-1));
+                    Canvas.SetZIndex(_imageBack, -1);
 
                     //左
                     if (_gridRightProjection.RotationY > -90 && _gridRightProjection.RotationY < 90)
                         Canvas.SetZIndex(_gridRight, 6);
                     else
-                        Canvas.SetZIndex(_gridRight, (-2));
+                        Canvas.SetZIndex(_gridRight, -2);
 
                     //右
                     if (_gridLeftProjection.RotationY > 270 && _gridLeftProjection.RotationY < 450)
                         Canvas.SetZIndex(_gridLeft, 5);
                     else
-                        Canvas.SetZIndex(_gridLeft, (-3));
+                        Canvas.SetZIndex(_gridLeft, -3);
 
 
                     break;
@@ -307,19 +307,19 @@ namespace GifWebcamEffect
                     if (_imageTopProjection.RotationX > -90 && _imageTopProjection.RotationX < 90 )
                         Canvas.SetZIndex(_imageTop, 7);
                     else
-                        Canvas.SetZIndex(_imageTop, (-1));
+                        Canvas.SetZIndex(_imageTop, -1);
 
                     //下
                     if (_imageBottomProjection.RotationX > 270 && _imageBottomProjection.RotationX < 450)
                         Canvas.SetZIndex(_imageBottom, 6);
                     else
-                        Canvas.SetZIndex(_imageBottom, (-2));
+                        Canvas.SetZIndex(_imageBottom, -2);
 
                     //背
                     if (_imageBackProjection.RotationX > -90 && _imageBackProjection.RotationX < 90)
                         Canvas.SetZIndex(_imageBack, 5);
                     else
-                        Canvas.SetZIndex(_imageBack, (-3));
+                        Canvas.SetZIndex(_imageBack, -3);
 
                     break;
 
@@ -329,20 +329,20 @@ namespace GifWebcamEffect
                     if (_imageBackProjection.RotationY > 90 && _imageBackProjection.RotationY < 270)
                         Canvas.SetZIndex(_imageBack, 7);
                     else
-                        Canvas.SetZIndex(_imageBack, (-4));
+                        Canvas.SetZIndex(_imageBack, -4);
 
 
                     //上,左
                     if (_gridRightProjection.RotationY > -90 && _gridRightProjection.RotationY < 90)
                         Canvas.SetZIndex(_gridRight, 6);
                     else
-                        Canvas.SetZIndex(_gridRight, (-2));
+                        Canvas.SetZIndex(_gridRight, -2);
 
                     //右,下
                     if (_gridLeftProjection.RotationY >= 270 && _gridLeftProjection.RotationY < 450)
                         Canvas.SetZIndex(_gridLeft, 8);
                     else
-                        Canvas.SetZIndex(_gridLeft, (-3));
+                        Canvas.SetZIndex(_gridLeft, -3);
 
                     break;
 
@@ -372,7 +372,7 @@ namespace GifWebcamEffect
 
             // Rendering the layout root, with a null transform, captures the cube and any
             // background as one frame bitmap. A new bitmap is returned on every call.
-            WriteableBitmap wb = new WriteableBitmap(_LayoutRoot, (Transform)null);
+            WriteableBitmap wb = new WriteableBitmap(_LayoutRoot, null);
             wb.Invalidate();
 
             return wb;
@@ -389,14 +389,14 @@ namespace GifWebcamEffect
         {
             switch (_mainpage.cboSenseofRotetion.SelectedIndex)
             {
-                case (int)Sense.Horizontal:
+                case HORIZONTAL:
                     _rtAngleY = _everytimeRotateAngle;
                     _rtAngleX = 0;
-                    _SelectSenseRotate = (int)Sense.Horizontal;
+                    _SelectSenseRotate = HORIZONTAL;
 
                     break;
 
-                case (int)Sense.Vertical:
+                case VERTICAL:
                     // In vertical mode the side faces only spin in-plane from 0. The angles are
                     // reset so each run starts from a known orientation.
                     _rotateImageLeft.Angle = 0;
@@ -404,11 +404,11 @@ namespace GifWebcamEffect
 
                     _rtAngleY = 0;
                     _rtAngleX = _everytimeRotateAngle;
-                    _SelectSenseRotate = (int)Sense.Vertical;
+                    _SelectSenseRotate = VERTICAL;
 
                     break;
                 
-                case (int)Sense.SeeAllSide:
+                case SEEALLSIDE:
                     // These initial X angles tilt the cube 45° so that the following Y rotation
                     // shows every face. They overwrite the angles set in InitImageCube, so this
                     // method must run after it.
@@ -421,7 +421,7 @@ namespace GifWebcamEffect
 
                     _rtAngleY = _everytimeRotateAngle;
                     _rtAngleX = 0;
-                    _SelectSenseRotate = (int)Sense.SeeAllSide;
+                    _SelectSenseRotate = SEEALLSIDE;
 
                     break;
 
@@ -430,8 +430,6 @@ namespace GifWebcamEffect
             }
 
         }
-
-        private enum Sense {Horizontal,Vertical,SeeAllSide};
 
         #region 背景写真
 
@@ -492,26 +490,20 @@ namespace GifWebcamEffect
             // effect "Snow" reads "Snow[1].jpg".
             string url = _strEffectName + "[1].jpg";
 
-            WriteableBitmap img = getbitmap.getResourceBitmap(url);
-
-            return img;
+            return getbitmap.getResourceBitmap(url);
 
         }
         private WriteableBitmap readResource2()
         {
             string url = _strEffectName + "[2].jpg";
 
-            WriteableBitmap img = getbitmap.getResourceBitmap(url);
-
-            return img;
+            return getbitmap.getResourceBitmap(url);
         }
         private WriteableBitmap readResource3()
         {
             string url = _strEffectName + "[3].jpg";
 
-            WriteableBitmap img = getbitmap.getResourceBitmap(url);
-
-            return img;
+            return getbitmap.getResourceBitmap(url);
         }
 
         #endregion

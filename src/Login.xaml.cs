@@ -44,11 +44,8 @@ namespace GifWebcamEffect
 
         public void Connect(string strUserName,string strUserPassword) 
         {
-            string name = strUserName;
-            string password = strUserPassword;
-
-            String p1 = "?username=" + Uri.EscapeDataString(name) + "&password=" + Uri.EscapeDataString(password);
-            string url = "http://www.socialgalleries.example/social-galleries/index.php/login2/"+p1;
+            String query = "?username=" + Uri.EscapeDataString(strUserName) + "&password=" + Uri.EscapeDataString(strUserPassword);
+            string url = "http://www.socialgalleries.example/social-galleries/index.php/login2/"+query;
             System.Net.WebClient webClient = new System.Net.WebClient();
             webClient.OpenReadCompleted += new System.Net.OpenReadCompletedEventHandler(webClient_OpenReadCompleted);
             webClient.OpenReadAsync(new Uri(url, UriKind.Absolute));
@@ -121,30 +118,26 @@ namespace GifWebcamEffect
         {
             if (txtUser.Text == "")
             {
-                String strMsg = (Application.Current as App)._ResourcesStrings.strEnterUserName;
-                MessageBox.Show(strMsg);
+                MessageBox.Show((Application.Current as App)._ResourcesStrings.strEnterUserName);
             }
 
             else if (txtPass.Password == "")
             {
-                String strMsg = (Application.Current as App)._ResourcesStrings.strEnterPassword;
-                MessageBox.Show(strMsg);
+                MessageBox.Show((Application.Current as App)._ResourcesStrings.strEnterPassword);
             }
             else if (txtEmail.Text == "")
             {
-                String strMsg = (Application.Current as App)._ResourcesStrings.strSignupEmail;
-                MessageBox.Show(strMsg);
+                MessageBox.Show((Application.Current as App)._ResourcesStrings.strSignupEmail);
             }
             else
             {
                 string name = txtUser.Text;
                 string password = txtPass.Password;
                 string email = txtEmail.Text;
-                int i = email.IndexOfAny("@".ToCharArray());
+                int i = email.IndexOf('@');
                 if (i == -1)
                 {
-                    String strMsg = (Application.Current as App)._ResourcesStrings.strSignupEmailValid;
-                    MessageBox.Show(strMsg);
+                    MessageBox.Show((Application.Current as App)._ResourcesStrings.strSignupEmailValid);
                 }
                 else
                 {
@@ -207,8 +200,7 @@ namespace GifWebcamEffect
                     {
                         MainPage mainPage = (MainPage)Application.Current.RootVisual;
                         mainPage.strUserName = username;
-                        string _t = "UserName:" + username + ";";
-                        sw.WriteLine(_t);
+                        sw.WriteLine("UserName:" + username + ";");
 
                         sw.Close();
                         store.Dispose();
@@ -221,13 +213,12 @@ namespace GifWebcamEffect
 
         private void WriteLoginState(bool bValue)
         {
-            string stValue = bValue.ToString();
             using (IsolatedStorageFile store = IsolatedStorageFile.GetUserStoreForApplication())
             {
                 using (IsolatedStorageFileStream fs = new IsolatedStorageFileStream("LoginState.txt", FileMode.OpenOrCreate, store))
                     using (StreamWriter sw = new StreamWriter(fs))
                     {
-                        sw.WriteLine(stValue);
+                        sw.WriteLine(bValue.ToString());
 
                         sw.Close();
                         store.Dispose();

@@ -55,7 +55,7 @@ namespace GifWebcamEffect
         private double _rtAngleY = 1.5;
         private double _rtAngleX = 0;
         private double _rtSaverangleY = 12;
-        private double _rtSaverangleX = 0f;
+        private double _rtSaverangleX = 0;
         private int  _SelectSenseRotate = 2;
      
         //音效
@@ -93,8 +93,7 @@ namespace GifWebcamEffect
             this.Loaded += new RoutedEventHandler(MainPage_Loaded);   
             for (int i = 1; i < 37; i++)
             {
-                string PictureName = "bg" + i.ToString();
-                getBgEffectBitmaps(PictureName);
+                getBgEffectBitmaps("bg" + i.ToString());
             }
             _TimerShowMessage.Interval = new TimeSpan(0, 0, 0, 10);//运行一次的延时秒数(后来经常更改这个时间)
             _TimerShowMessage.Tick += new EventHandler(_TimerShowMessage_Tick);
@@ -114,7 +113,6 @@ namespace GifWebcamEffect
         {
             using (IsolatedStorageFile iso = IsolatedStorageFile.GetUserStoreForApplication())
             {
-                string[] fileNames = iso.GetFileNames();
                 IsolatedStorageFileStream isoFileStream = new IsolatedStorageFileStream("LoginState.txt", FileMode.OpenOrCreate,iso);
                 StreamReader reader = new StreamReader(isoFileStream);
                 string strContent = reader.ReadToEnd();
@@ -147,7 +145,6 @@ namespace GifWebcamEffect
                 ((App)System.Windows.Application.Current).App_Logobitmap.Invalidate();
                 sriLogo.Stream.Dispose();
                 sriLogo.Stream.Close();
-                sriLogo = null;
             }
         }
 
@@ -158,8 +155,6 @@ namespace GifWebcamEffect
         {
             using (IsolatedStorageFile iso = IsolatedStorageFile.GetUserStoreForApplication())
             {
-                string[] fileNames = iso.GetFileNames();
-
                 IsolatedStorageFileStream isoFileStream = new IsolatedStorageFileStream("Data.txt", FileMode.OpenOrCreate,iso);
                 StreamReader reader = new StreamReader(isoFileStream);
                 string strContent = reader.ReadToEnd();
@@ -323,11 +318,11 @@ namespace GifWebcamEffect
             _snapshotSoundInstance.Play();
 
             //解决电脑拍照变性问题，设置Stretch="Fill"发生变形
-            System.Windows.Media.Imaging.WriteableBitmap bitmap = new System.Windows.Media.Imaging.WriteableBitmap((UIElement)rectVideo,null);
+            WriteableBitmap bitmap = new WriteableBitmap(rectVideo, null);
             bitmap.Invalidate();
             //防止图片因设置长宽变形-----------------------------------------
             if (_photoRatio == -1)
-                _photoRatio = (double)bitmap.PixelWidth / (double)bitmap.PixelHeight;
+                _photoRatio = (double)bitmap.PixelWidth / bitmap.PixelHeight;
                 WriteableBitmap wbToSave = new WriteableBitmap(new Image() { Source = bitmap, Stretch = Stretch.Fill, Width = _saveBitmapWidth, Height = _saveBitmapHeight }, null);
             wbToSave.Invalidate();
             //end 防止图片因设置长宽变形-----------------------------------------
@@ -437,7 +432,7 @@ namespace GifWebcamEffect
         {      
             for (int i = 0, j = BgEffectStcakPanel.Children.Count; i < j; i++)
             {
-                if (BgEffectStcakPanel.Children[i] == (Image)sender)
+                if (BgEffectStcakPanel.Children[i] == sender)
                 {
                     _strSelectEffectName = "BgEffect/bg" + i.ToString();
                 }
@@ -453,12 +448,11 @@ namespace GifWebcamEffect
         private void getBgEffectBitmaps(string strFileName)
         {
             BgEffectBitmap pBgEffectBitmap = new BgEffectBitmap();        
-            string PictName = "";
+            string PictName;
             for (int i = 1; i < 4; i++)
             {
                 PictName = "BgEffect/" + strFileName + "[" + i.ToString() + "].jpg" ;
-                WriteableBitmap tempBitmap = getbitmap.getResourceBitmap(PictName);  
-                pBgEffectBitmap.BgEffectBitmapList.Add(tempBitmap); 
+                pBgEffectBitmap.BgEffectBitmapList.Add(getbitmap.getResourceBitmap(PictName));
             }
             this.BgEffectList.Add(pBgEffectBitmap);
         }
@@ -466,7 +460,7 @@ namespace GifWebcamEffect
 
         private void GetFrameByRandNum()
         {
-            System.Random randomFrame = new System.Random((DateTime.Now).Millisecond);
+            Random randomFrame = new Random(DateTime.Now.Millisecond);
             _strSelectFrameName = "frame/frame" + randomFrame.Next(1, 32)+ "[1].jpg";
         }
         #endregion
@@ -651,9 +645,7 @@ namespace GifWebcamEffect
 
         public void Connect(string strUserName, string strUserPassword)
         {
-            string userName =strUserName;
-            string userPassword = strUserPassword;
-            string partialSourcePath = string.Format("?username={0}&password={1}", Uri.EscapeDataString(userName ?? ""), Uri.EscapeDataString(userPassword ?? ""));
+            string partialSourcePath = string.Format("?username={0}&password={1}", Uri.EscapeDataString(strUserName ?? ""), Uri.EscapeDataString(strUserPassword ?? ""));
             string Url = "http://www.portal.example/social-galleries/index.php/login2/" + partialSourcePath;
             WebClient webClient = new WebClient();
             webClient.OpenReadCompleted += new OpenReadCompletedEventHandler(webClient_LoginCompleted);
@@ -710,8 +702,6 @@ namespace GifWebcamEffect
         {
             using (IsolatedStorageFile iso = IsolatedStorageFile.GetUserStoreForApplication())
             {
-                string[] fileNames = iso.GetFileNames();
-
                 IsolatedStorageFileStream isoFileStream = new IsolatedStorageFileStream("Data.txt", FileMode.OpenOrCreate,iso);
                 StreamReader reader = new StreamReader(isoFileStream);
                 string strContent = reader.ReadToEnd();

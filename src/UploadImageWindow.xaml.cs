@@ -14,7 +14,7 @@ namespace GifWebcamEffect
     public partial class UploadImageWindow : ChildWindow 
     {
         DispatcherTimer	_Progressbartimer = new DispatcherTimer();
-        double _ProBarCurValue = 0.0f;
+        double _ProBarCurValue = 0;
         Random rand = null;
         string _strFileName = "";
         Stream _streamData = null;
@@ -68,7 +68,7 @@ namespace GifWebcamEffect
             stackPanel1.Visibility = Visibility.Collapsed;
             SetRandName();
             UploadFile(_strFileName, _streamData);
-            progressBar1.Maximum = (double)(_streamData.Length);
+            progressBar1.Maximum = _streamData.Length;
             _ProBarCurValue = 0;
             progressBar1.Value = _ProBarCurValue;
 
@@ -107,8 +107,7 @@ namespace GifWebcamEffect
 
             _ProBarCurValue = progressBar1.Maximum;
             progressBar1.Value = _ProBarCurValue;
-            string strTemp = "http://www.socialgalleries.example/social-galleries/index.php/" + _strUserName;
-            textBox1.Text = strTemp;
+            textBox1.Text = "http://www.socialgalleries.example/social-galleries/index.php/" + _strUserName;
             button1.IsEnabled = true;
             return;
            
@@ -124,7 +123,6 @@ namespace GifWebcamEffect
         }
         private void SetRandName()
         {
-            _strFileName = "";
             int ms = System.DateTime.Now.Millisecond;
             int ss=System.DateTime.Now.Second;
             int mm = System.DateTime.Now.Minute;
